@@ -8,8 +8,6 @@ using UnityEngine.Events;
 using DG.Tweening;
 using System;
 using System.Linq;
-using UnityEngine.Networking;
-using UnityEngine.Experimental.U2D;
 
 using UnityEngine;
 

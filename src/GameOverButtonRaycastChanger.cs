@@ -12,11 +12,11 @@ public class GameOverButtonRaycastChanger : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        // This also fires once for the starting value. During COUNTDOWN only continue-item images
+        // This also fires once for the starting value. During CONTINUE only continue-item images
         // take clicks, at END only the others, and other states leave raycastTarget as it is.
         this.ObserveEveryValueChanged(x => core.gstate).Subscribe(x => {
 
-             if(x == RottarCore.GameOverState.COUNTDOWN)
+             if(x == RottarCore.GameOverState.CONTINUE)
             {
                 if (continueItem)
                 {

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using System;
 using System.Linq;
 using DarkTonic.MasterAudio;
-using DarkTonic.MasterAudio.Example;
 using UnityEngine.Advertisements;
 using Sirenix.OdinInspector;
 using HedgehogTeam.EasyTouch;
