@@ -147,8 +147,8 @@ public class RottarPlayer : MonoBehaviour
     {
         state = STATE.IDLE;
         rig.isKinematic = false;
-
-
+        // The collider was disabled by the jump that ended in death; without it the body falls through the ring.
+        col.enabled = true;
 
         // deadMap must have been set by a death. Resetting it restores its pieces before the next
         // jump drops it.
