@@ -14,7 +14,7 @@ public static class RottarGameScene
 
     public static void Build(string sceneName)
     {
-        var camera = Add<Camera>("Main Camera");
+        var camera = Add<Camera>("MainCamera");
         camera.transform.position = new Vector3(0, 2, -10);
         Add<AppLovinADManager>("AppLovinADManager");
         Add<PlaylistController>("PlaylistController").gameObject.AddComponent<AudioSource>();

@@ -1,4 +1,5 @@
-// Stand-in for DOTween (DG.Tweening): linear tweens that the engine stand-in advances each frame by Time.deltaTime.
+// Stand-in for DOTween (DG.Tweening): linear tweens that the engine stand-in advances each frame by Time.deltaTime;
+// a tween whose target is destroyed is killed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +19,7 @@ namespace DG.Tweening
         internal LoopType loopType;
         internal Action onComplete;
         internal bool killed, complete;
+        internal UnityEngine.Object target;
 
         protected Tween() => DOTween.tweens.Add(this);
 
@@ -35,6 +37,7 @@ namespace DG.Tweening
         internal void Advance(float dt)
         {
             if (!IsPlaying()) return;
+            if (!(target is null) && target == null) { Kill(); return; }
             if (delay > 0) { delay -= dt; if (delay > 0) return; dt = -delay; delay = 0; }
             elapsed += dt;
             var d = Duration;
@@ -113,12 +116,12 @@ namespace DG.Tweening
         public static T OnComplete<T>(this T tween, Action action) where T : Tween { tween.onComplete = action; return tween; }
 
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration) =>
-            new Tweener(() => target.alpha, v => target.alpha = v, endValue, duration);
+            new Tweener(() => target.alpha, v => target.alpha = v, endValue, duration) { target = target };
 
         public static Tweener DOMoveY(this Transform target, float endValue, float duration) =>
-            new Tweener(() => target.position.y, v => target.position = new Vector3(target.position.x, v, target.position.z), endValue, duration);
+            new Tweener(() => target.position.y, v => target.position = new Vector3(target.position.x, v, target.position.z), endValue, duration) { target = target };
 
         public static Tweener DOScale(this Transform target, float endValue, float duration) =>
-            new Tweener(() => target.localScale.x, v => target.localScale = new Vector3(v, v, v), endValue, duration);
+            new Tweener(() => target.localScale.x, v => target.localScale = new Vector3(v, v, v), endValue, duration) { target = target };
     }
 }
