@@ -20,7 +20,6 @@ namespace UnityEngine
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator *(Vector3 a, float f) => new Vector3(a.x * f, a.y * f, a.z * f);
-        public static Vector3 operator /(Vector3 a, float f) => new Vector3(a.x / f, a.y / f, a.z / f);
         internal Vector3 RotateY(float degrees)
         {
             var r = degrees * MathF.PI / 180f;
@@ -128,7 +127,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             var copy = CopyTree(original, map);
             copy.name = original.name + "(Clone)";
-            foreach (var pair in map.Where(p => p.Key is Component && !(p.Key is Transform)))
+            foreach (var pair in map.Where(p => p.Key is Component))
                 for (var t = pair.Key.GetType(); t != typeof(Component); t = t.BaseType)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (!f.IsNotSerialized && (f.IsPublic || t.Assembly == typeof(Object).Assembly) && Copyable(f.FieldType))
@@ -143,9 +142,6 @@ namespace UnityEngine
             var go = new GameObject(original.name, original.transform.GetType()) { layer = original.layer, activeSelf = original.activeSelf };
             map[original] = go;
             map[original.transform] = go.transform;
-            go.transform.localPosition = original.transform.localPosition;
-            go.transform.localEulerAngles = original.transform.localEulerAngles;
-            go.transform.localScale = original.transform.localScale;
             foreach (var c in original.components.Where(c => !(c is Transform)))
                 map[c] = go.Attach((Component)Activator.CreateInstance(c.GetType(), true));
             foreach (var child in original.transform.children)
@@ -154,12 +150,12 @@ namespace UnityEngine
         }
 
         static bool Copyable(Type t) => t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
-            || typeof(Events.UnityEvent).IsAssignableFrom(t) || (t.IsArray && Copyable(t.GetElementType()));
+            || (t.IsArray && Copyable(t.GetElementType()));
 
         static object Remap(object value, Dictionary<Object, Object> map)
         {
             if (value is Object o) return map.TryGetValue(o, out var m) ? m : o;
-            if (!(value is Array a) || value is string) return value;
+            if (!(value is Array a)) return value;
             var copy = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
             for (var i = 0; i < a.Length; i++) copy.SetValue(Remap(a.GetValue(i), map), i);
             return copy;
@@ -258,7 +254,7 @@ namespace UnityEngine
 
     public class Transform : Component
     {
-        Transform parentField;
+        [NonSerialized] Transform parentField;
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 localPosition;
         public Vector3 localEulerAngles;
@@ -363,7 +359,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public float mass = 1f;
         bool kinematic;
 
         /// <summary>A kinematic body stays where it is; making one kinematic stops it.</summary>
@@ -373,7 +368,8 @@ namespace UnityEngine
             set { kinematic = value; if (value) velocity = Vector3.zero; }
         }
 
-        public void AddForce(Vector3 force, ForceMode mode) => velocity += force / mass;
+        /// <summary>The body's mass is 1.</summary>
+        public void AddForce(Vector3 force, ForceMode mode) => velocity += force;
     }
 
     public static class Physics
