@@ -53,12 +53,12 @@ namespace DG.Tweening
 
     public class Tweener : Tween
     {
-        readonly Func<float> getter;
-        readonly Action<float> setter;
+        readonly DOGetter<float> getter;
+        readonly DOSetter<float> setter;
         readonly float end, duration;
         float? start;
 
-        internal Tweener(Func<float> getter, Action<float> setter, float end, float duration)
+        internal Tweener(DOGetter<float> getter, DOSetter<float> setter, float end, float duration)
         {
             this.getter = getter;
             this.setter = setter;
@@ -99,7 +99,7 @@ namespace DG.Tweening
         internal static readonly List<Tween> tweens = new List<Tween>();
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
-            new Tweener(() => getter(), v => setter(v), endValue, duration);
+            new Tweener(getter, setter, endValue, duration);
 
         public static Sequence Sequence() => new Sequence();
 
