@@ -104,10 +104,10 @@ public class RottarPlayer : MonoBehaviour
         }).AddTo(gameObject);
 
         //time
-        this.ObserveEveryValueChanged(x => state).Delay(TimeSpan.FromSeconds(dealyTime)).Subscribe(x =>
+        this.ObserveEveryValueChanged(x => state).SelectMany(x => Observable.Return(x).Delay(TimeSpan.FromSeconds(x == STATE.IDLE ? dealyTime : 0))).Subscribe(x =>
         {
             // x is the state at the time of the change, not the current state, so a landing always
-            // leads to a jump after the delay.
+            // leads to a jump after the delay. Only landings wait; sounds play at the change.
             if (x == STATE.IDLE)
             {
               

@@ -26,6 +26,8 @@ public class ScaleTweenEffect : MonoBehaviour
     {
         if (tw != null && tw.IsPlaying())
         {
+            // Rewinding first puts the scale back, so the next pulse starts from it.
+            tw.Rewind();
             tw.Kill();
         }
     }

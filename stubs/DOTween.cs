@@ -28,6 +28,9 @@ namespace DG.Tweening
 
         public bool IsPlaying() => !killed && !complete;
 
+        /// <summary>Puts the target back to where the tween started.</summary>
+        public void Rewind() { elapsed = 0; Apply(0); }
+
         public void Kill()
         {
             killed = true;

@@ -1,4 +1,4 @@
-// Stand-in for UniRx (UniRx, UniRx.Triggers, UniRx.Toolkit): hands Subject, Where, Take, Delay and Return on to
+// Stand-in for UniRx (UniRx, UniRx.Triggers, UniRx.Toolkit): hands Subject, Where, SelectMany, Take, Delay and Return on to
 // System.Reactive, with Delay on the frame loop's scaled time; the frame-driven parts run on the engine stand-in.
 using System;
 using System.Collections.Generic;
@@ -41,6 +41,7 @@ namespace UniRx
     {
         public static IObservable<T> Return<T>(T value) => Rx.Return(value);
         public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.Where(source, predicate);
+        public static IObservable<TResult> SelectMany<T, TResult>(this IObservable<T> source, Func<T, IObservable<TResult>> selector) => Rx.SelectMany(source, selector);
         public static IObservable<T> Take<T>(this IObservable<T> source, int count) => Rx.Take(source, count);
         public static IObservable<T> Delay<T>(this IObservable<T> source, TimeSpan dueTime) =>
             Rx.Delay(source, dueTime, MainThreadDispatcher.scheduler);

@@ -257,11 +257,10 @@ public class GameTests
         Host.Wait(0.5f);
         pulse.StartTween();
         Host.Wait(0.5f);
+        Assert.True(pulse.transform.localScale.x > 1f);
         pulse.StopTween();
-        var scale = pulse.transform.localScale.x;
-        Assert.True(scale > 1f);
         Host.Wait(0.5f);
-        Assert.Equal(scale, pulse.transform.localScale.x);
+        Assert.Equal(1f, pulse.transform.localScale.x);
     }
 
     [Fact]
