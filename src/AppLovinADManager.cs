@@ -44,7 +44,7 @@ public class AppLovinADManager :   SingletonMonoBehaviour<AppLovinADManager>{
 
     public void ShowBanner()
     {
-        AppLovin.ShowAd(-10000f, -50000f);
+        AppLovin.ShowAd(AppLovin.AD_POSITION_CENTER, AppLovin.AD_POSITION_BOTTOM);
     }
     public void ShowReward() {
         if (AppLovin.IsIncentInterstitialReady())

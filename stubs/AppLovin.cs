@@ -5,6 +5,8 @@ using UnityEngine;
 
 public static class AppLovin
 {
+    public const float AD_POSITION_CENTER = -10000, AD_POSITION_BOTTOM = -50000;
+
     static bool interstitialLoaded, rewardedLoaded;
     static string listener;
 
