@@ -9,8 +9,6 @@ using DG.Tweening;
 using System;
 using System.Linq;
 
-using UnityEngine;
-
 /// <summary>
 /// Ad calls run through this single instance; rewardEvent carries every SDK event to subscribers.
 /// </summary>

@@ -45,7 +45,6 @@ public class CountDown : MonoBehaviour
     public void StopCountDown() {
         countDownStart = false;
         image.fillAmount = 1;
-        float num = (1 - image.fillAmount) * 10;
         countDownText.text = "0.0";
         // Stopping early also counts as done: the fill jumps to full and onComplate still fires
         // true.
